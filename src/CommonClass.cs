@@ -61,7 +61,7 @@ internal class CommonClass
 	/// <summary>
 	/// Envía mensajes por email
 	/// </summary>
-	public static void SendMail(string to, string from, string cc, string bcc,string subject,string body, string attch)
+	public static void SendMail(string from, string to, string cc, string bcc,string subject,string body, string attch)
 	{
 		 try
 		 {

@@ -265,7 +265,7 @@ public class SqlExceptionManager
 
 		string log = string.Empty;
 		string DateLog = CommonClass.DateToSqlServer("", true, CommonClass.DateType.Long);
-		log = objException.UserId + "'; ";
+		log = "\"" + objException.UserId + "\"; ";
 		log += "\"" + objException.App + "\"; ";
 		log += "\"" + objException.StackTrace + "\"; ";
 		log += "\"" + objException.Method.Replace("'", "''") + "\"; ";
