@@ -55,8 +55,8 @@ def batch(sql):
 	for row in rows:
 		answer += b"\xd1"
 		for value in row:
-			value = None if value is None else text(str(value))
-			answer += b"\xff\xff" if value is None else struct.pack("<H", len(value)) + value
+			data = b"" if value is None else text(str(value))
+			answer += b"\xff\xff" if value is None else struct.pack("<H", len(data)) + data
 	return answer + done(0x10, len(rows))
 
 
@@ -73,7 +73,7 @@ class Handler(socketserver.BaseRequestHandler):
 	def handle(self):
 		try:
 			while True:
-				kind, message, status = None, b"", 0
+				message, status = b"", 0
 				while not status & 0x01:
 					kind, status, length = struct.unpack(">BBH", self.read(4))
 					self.read(4)
