@@ -54,8 +54,14 @@ internal class CommonClass
 		FileInfo fi = new FileInfo(sfile);
 		if(File.Exists(sfile)) sw = fi.AppendText(); 
 		else sw = fi.CreateText();    
-		sw.WriteLine(texto);
-		sw.Close();
+		try
+		{
+			sw.WriteLine(texto);
+		}
+		finally
+		{
+			sw.Close();
+		}
 	}
 
 	/// <summary>

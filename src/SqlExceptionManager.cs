@@ -147,12 +147,14 @@ public class SqlExceptionManager
 			SqlCommand cmd = new SqlCommand(query, conn);   
 
 			cmd.ExecuteNonQuery();
-			
-			conn.Close();
-			conn.Dispose();
 		}
 		catch(SqlException)
 		{
+		}
+		finally
+		{
+			conn.Close();
+			conn.Dispose();
 		}
 	}
 
@@ -187,7 +189,7 @@ public class SqlExceptionManager
 		}
 		else
 		{
-			objException.StackTrace = ex.StackTrace.Replace("'", "''").Replace("\n", "").Replace("\r","");
+			objException.StackTrace = (ex.StackTrace ?? "").Replace("'", "''").Replace("\n", "").Replace("\r","");
 			objException.Source = ex.Source + " - SQL: " + query;
 			objException.Message = ex.Message + " " +  method;
 			objException.ExceptionType = ex.GetType().ToString();
