@@ -18,9 +18,7 @@ internal class CommonClass
 
 	public static DateTime SystemDate()
     {
-		DateTime dateSystem = DateTime.Now;
- 
-		return dateSystem;
+		return DateTime.Now;
     }
 
 	public static string DateToSqlServer(string date, bool systemDate, DateType tipo)
